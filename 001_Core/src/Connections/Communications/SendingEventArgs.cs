@@ -1,0 +1,14 @@
+using System;
+
+namespace Core.Connections.Communications
+{
+  public class SendingEventArgs : EventArgs
+  {
+    public SendingEventArgs(string command)
+    {
+      Command = command;
+    }
+
+    public string Command { get; }
+  }
+}

@@ -1,0 +1,7 @@
+namespace Core.Data
+{
+  public interface IConfigurationFactory
+  {
+    IConfiguration Create(IConfigurationSettings settings);
+  }
+}

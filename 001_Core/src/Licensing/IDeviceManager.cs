@@ -1,0 +1,7 @@
+namespace Core.Licensing
+{
+  public interface IDeviceManager
+  {
+    string GetDeviceId();
+  }
+}

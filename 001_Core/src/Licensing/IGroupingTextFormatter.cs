@@ -1,0 +1,7 @@
+namespace Core.Licensing
+{
+  public interface IGroupingTextFormatter
+  {
+    string Format(string data, int groupSize);
+  }
+}

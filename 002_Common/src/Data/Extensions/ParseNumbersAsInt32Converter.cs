@@ -1,0 +1,25 @@
+using Newtonsoft.Json;
+using System;
+
+namespace Common.Data.Extensions;
+
+public class ParseNumbersAsInt32Converter : JsonConverter
+{
+    public override bool CanConvert(Type objectType)
+    {
+        // Also claims object, so numbers read into untyped members and dictionary values are
+        // narrowed as well.
+        return objectType == typeof(long) || objectType == typeof(long?) || objectType == typeof(object);
+    }
+
+    public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
+    {
+        // Whole numbers outside the int range make Convert.ToInt32 throw OverflowException.
+        return reader.Value is not null && reader.Value is long ? Convert.ToInt32(reader.Value) : reader.Value;
+    }
+
+    public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
+    {
+        serializer.Serialize(writer, value);
+    }
+}
