@@ -1,5 +1,5 @@
 using Ardalis.GuardClauses;
-using Common.Constants;
+using static Common.Constants;
 using Core.Licensing;
 using Data;
 using Data.Persistence.Context;

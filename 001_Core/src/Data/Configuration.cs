@@ -2,7 +2,6 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Ardalis.GuardClauses;
-using Common.Data.Contracts;
 using Data;
 using Microsoft.Extensions.Logging;
 
@@ -62,7 +61,7 @@ namespace Core.Data
         /// Responsible for getting the configuration data.
         /// </summary>
         /// <returns>A tuple containing a boolean value indicating success of the operation and the configuration data.</returns>
-        public Task<(bool IsSuccess, ConfigurationData Configuration)> GetAsync(CancellationToken token = default)
+        public Task<(bool result, ConfigurationData? configurationData)> GetAsync(CancellationToken token = default)
         {
             try
             {

@@ -3,7 +3,6 @@ using Common;
 using Common.Data;
 using Common.Data.Base;
 using Common.Data.Extensions;
-using Common.ObjectModel;
 using Core.Persistence;
 using Data;
 using Microsoft.EntityFrameworkCore;

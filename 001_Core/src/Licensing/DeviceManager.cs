@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using Ardalis.GuardClauses;
 using DeviceId;
+using DeviceId.Formatters;
 using Microsoft.Extensions.Logging;
 
 namespace Core.Licensing
@@ -24,6 +25,19 @@ namespace Core.Licensing
         {
             m_logger = Guard.Against.Null(logger, nameof(logger));
             m_formatter = Guard.Against.Null(formatter, nameof(formatter));
+        }
+
+        /// <summary>
+        /// Gets the device id built from this machine's name and operating system version.
+        /// </summary>
+        /// <returns>A string containing the device id.</returns>
+        public string GetDeviceId()
+        {
+            return new DeviceIdBuilder()
+                .AddMachineName()
+                .AddOsVersion()
+                .UseFormatter(new StringDeviceIdFormatter(new FormattedTextEncoder(m_formatter)))
+                .ToString();
         }
 
         /// <summary>

@@ -6,5 +6,15 @@ namespace Core.Metrology.Data;
 public enum SnapshotMode
 {
     Gross,
-    Net
+    Net,
+
+    /// <summary>
+    /// The parsers' name for a net reading.
+    /// </summary>
+    Static = Net,
+
+    /// <summary>
+    /// The parsers' name for a gross reading.
+    /// </summary>
+    Dynamic = Gross
 }

@@ -1,6 +1,5 @@
 using Core.Connections.Communications;
 using Common;
-using Core.Connections.Communications.Utilities;
 using MediatR;
 using Data;
 

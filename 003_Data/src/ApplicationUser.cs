@@ -1,0 +1,10 @@
+using Microsoft.AspNetCore.Identity;
+
+namespace Data;
+
+/// <summary>
+/// An account of the application.
+/// </summary>
+public class ApplicationUser : IdentityUser
+{
+}
