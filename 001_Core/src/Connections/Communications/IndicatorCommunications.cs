@@ -183,8 +183,9 @@ namespace Core.Connections.Communications
         protected string StripEcho(string command, string data)
         {
             // The reply is stripped only when it starts with the whole command. Otherwise it is
-            // returned unchanged.
-            if (data.StartsWith(command))
+            // returned unchanged. The comparison is ordinal: a culture comparison ignores control
+            // characters, so a one-character command such as ENQ matched every reply.
+            if (data.StartsWith(command, StringComparison.Ordinal))
             {
                 return data.Substring(command.Length);
             }

@@ -12,6 +12,11 @@ public class ParseNumbersAsInt32Converter : JsonConverter
         return objectType == typeof(long) || objectType == typeof(long?) || objectType == typeof(object);
     }
 
+    /// <summary>
+    /// Only reading is converted: writing through this converter called itself again for a long.
+    /// </summary>
+    public override bool CanWrite => false;
+
     public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
         // Whole numbers outside the int range make Convert.ToInt32 throw OverflowException.
