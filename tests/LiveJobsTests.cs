@@ -64,7 +64,8 @@ public class LiveJobsTests
         {
             await device.RequestWeightAsync();
 
-            Assert.True(await TestHost.UntilAsync(() => publisher.Snapshots.Any(x => Snapshot.IsValid(x) && x.Weight.Value == decimal.Parse(weight)), 5), string.Join(";", publisher.Snapshots.Select(x => x.ToString())) + StandIn.Escape(standIn.Received));
+            Assert.True(await TestHost.UntilAsync(() => publisher.Snapshots.Any(x => Snapshot.IsValid(x) && x.Weight.Value == decimal.Parse(weight)), 5),
+                StandIn.Escape(standIn.Received));
             Assert.StartsWith(command, standIn.Received);
         }
         finally
