@@ -26,10 +26,9 @@ public sealed class TestHost : WebApplicationFactory<Program>
 
     public TestHost(string? databasePath = null, Dictionary<string, string?>? settings = null)
     {
-        DatabasePath = databasePath ?? NewDatabasePath();
         m_settings = new()
         {
-            ["ConnectionStrings:DefaultConnection"] = $"Data Source={DatabasePath}",
+            ["ConnectionStrings:DefaultConnection"] = $"Data Source={databasePath ?? NewDatabasePath()}",
             ["LicenseFilePath"] = Path.Combine(Path.GetTempPath(), $"missing-{Guid.NewGuid():N}.lic"),
             ["Snapshots:PollRateMilliseconds"] = "200",
             ["Snapshots:PublishRateMilliseconds"] = "200",
@@ -40,8 +39,6 @@ public sealed class TestHost : WebApplicationFactory<Program>
             m_settings[key] = value;
         }
     }
-
-    public string DatabasePath { get; }
 
     public static string NewDatabasePath() => Path.Combine(Path.GetTempPath(), $"tests-{Guid.NewGuid():N}.db");
 
