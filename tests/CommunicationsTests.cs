@@ -41,6 +41,19 @@ public class CommunicationsTests
     }
 
     [Fact]
+    public void AnEchoWithoutAReplyEndsTheReadEmpty()
+    {
+        using var indicator = new StandIn(0, "S\r");
+        using var connection = new IndicatorCommunicationsTcp("127.0.0.1", indicator.Port);
+        connection.Open();
+
+        var read = Task.Run(() => connection.GetTerminatedData("S\r", 0, TimeSpan.FromMilliseconds(300), ["\r"]));
+
+        Assert.True(read.Wait(TimeSpan.FromSeconds(5)));
+        Assert.Equal("", read.Result);
+    }
+
+    [Fact]
     public void SendingOnAClosedConnectionThrows()
     {
         using var connection = new IndicatorCommunicationsTcp("127.0.0.1", 9);

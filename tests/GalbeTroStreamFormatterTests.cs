@@ -10,7 +10,7 @@ public class GalbeTroStreamFormatterTests
     [InlineData("12.5", WeightUnit.Pound, SnapshotMode.Gross, SnapshotStatus.Valid, "\x02    12.5LG \r\n")]
     [InlineData("-12.5", WeightUnit.Kilogram, SnapshotMode.Net, SnapshotStatus.Motion, "\x02-   12.5KNM\r\n")]
     [InlineData("1234567", WeightUnit.ShortTon, SnapshotMode.Gross, SnapshotStatus.CenterOfZero, "\x02 1234567TGZ\r\n")]
-    [InlineData("12345678", WeightUnit.Pound, SnapshotMode.Gross, SnapshotStatus.Valid, "\x02   OVERFLLG \r\n")]
+    [InlineData("12345678", WeightUnit.Pound, SnapshotMode.Gross, SnapshotStatus.Valid, "\x02  OVERFLLG \r\n")]
     [InlineData("12.5", WeightUnit.Pound, SnapshotMode.Net, SnapshotStatus.Overload, "\x02^^^^^^^^LNO\r\n")]
     [InlineData("0", WeightUnit.Unknown, SnapshotMode.Gross, SnapshotStatus.Invalid, "\x02       0 GI\r\n")]
     public void FormatsSignWeightUnitsModeAndStatus(string weight, WeightUnit units, SnapshotMode mode, SnapshotStatus status, string expected)

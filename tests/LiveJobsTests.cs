@@ -1,6 +1,7 @@
 using System.Text.RegularExpressions;
 using Common;
 using Core.Connections;
+using Core.Connections.Communications;
 using Core.Hubs;
 using Core.Metrology.Data;
 using Core.Metrology.Devices;
@@ -53,7 +54,7 @@ public class LiveJobsTests
     [InlineData("Avery Weigh-Tronix E1105", "\x07", "\x02   12.5GSlb  \x03\r", "12.5")]
     [InlineData("Avery Weigh-Tronix WI127", "\x07", "\x02  -12.5N0kg\x03\r", "-12.5")]
     [InlineData("Toledo 8530", "\x05", "\x02#  001250000000\r", "125")]
-    [InlineData("SCT-2200", "READ\r", "ST,GS, 4000.00,lb\r\n", "4000.00")]
+    [InlineData("SCT-2200", "READ\r", "01,ST,GS, 4000.00,lb\r\n", "4000.00")]
     public async Task EachDriverPollsItsIndicatorAndPublishesTheParsedWeight(string type, string command, string frame, string weight)
     {
         using var standIn = new StandIn(0, frame);
@@ -67,6 +68,33 @@ public class LiveJobsTests
             Assert.True(await TestHost.UntilAsync(() => publisher.Snapshots.Any(x => Snapshot.IsValid(x) && x.Weight.Value == decimal.Parse(weight)), 5),
                 StandIn.Escape(standIn.Received));
             Assert.StartsWith(command, standIn.Received);
+        }
+        finally
+        {
+            device.Close();
+        }
+    }
+
+    [Fact]
+    public async Task ALinkThatDropsIsReopenedWithASingleReaderOfTheRequests()
+    {
+        using var standIn = new StandIn(0, FRAME);
+        var publisher = new CapturingPublisher { Delay = TimeSpan.FromMilliseconds(300) };
+        var clock = new DateTimeAdapter();
+        var link = new IndicatorCommunicationsTcp("127.0.0.1", standIn.Port);
+        var device = new Core.Metrology.Devices.Rlws.SingleScale.Indicator(publisher, link, new Core.Metrology.Devices.Rlws.Base.Parser(clock), clock,
+            new Core.Metrology.Devices.Rlws.SingleScale.ScaleDeviceFactory(), TestHost.NewIndicator("520", standIn.Port, new Scale { Name = "Hopper" }), new FailureDetector(3));
+        try
+        {
+            await device.RequestWeightAsync();
+            Assert.True(await TestHost.UntilAsync(() => publisher.Snapshots.Any(Snapshot.IsValid), 5));
+
+            link.Close();
+            await device.RequestWeightAsync();
+            await device.RequestWeightAsync();
+
+            Assert.True(await TestHost.UntilAsync(() => publisher.Snapshots.Count(Snapshot.IsValid) == 3, 5));
+            Assert.Equal(1, publisher.MostAtOnce);
         }
         finally
         {
@@ -152,6 +180,14 @@ public class LiveJobsTests
     private class CapturingPublisher : IPublisher
     {
         private readonly List<Snapshot> m_snapshots = new();
+        private int m_publishing;
+
+        /// <summary>
+        /// How long each publish takes; MostAtOnce counts the valid snapshots published at once.
+        /// </summary>
+        public TimeSpan Delay { get; init; }
+
+        public int MostAtOnce { get; private set; }
 
         public Snapshot[] Snapshots
         {
@@ -161,14 +197,22 @@ public class LiveJobsTests
         public Task Publish(object notification, CancellationToken cancellationToken = default) =>
             Publish((SnapshotNotification)notification, cancellationToken);
 
-        public Task Publish<TNotification>(TNotification notification, CancellationToken cancellationToken = default)
+        public async Task Publish<TNotification>(TNotification notification, CancellationToken cancellationToken = default)
             where TNotification : INotification
         {
+            var snapshot = ((SnapshotNotification)(object)notification).Snapshot;
+            var valid = Snapshot.IsValid(snapshot);
             lock (m_snapshots)
             {
-                m_snapshots.Add(((SnapshotNotification)(object)notification).Snapshot);
+                m_publishing += valid ? 1 : 0;
+                MostAtOnce = Math.Max(MostAtOnce, m_publishing);
             }
-            return Task.CompletedTask;
+            await Task.Delay(Delay);
+            lock (m_snapshots)
+            {
+                m_publishing -= valid ? 1 : 0;
+                m_snapshots.Add(snapshot);
+            }
         }
     }
 }

@@ -20,8 +20,11 @@ public class WeightParsingTests
         { new Devices.Virtui2.Parser(Clock), "\x02    12.5LNM\r\n", "12.5", WeightUnit.Pound, SnapshotMode.Net, SnapshotStatus.Motion },
         { new Devices.Cardinal.C738.Parser(Clock), " 0012.5 lb N mo\r", "12.5", WeightUnit.Pound, SnapshotMode.Net, SnapshotStatus.Motion },
         { new Devices.AveryWeightronix.E1105.Parser(Clock), "\x02   12.5GSlb  \x03\r", "12.5", WeightUnit.Pound, SnapshotMode.Gross, SnapshotStatus.Valid },
+        { new Devices.AveryWeightronix.E1105.Parser(Clock), "\x02   12.5GSt   \x03\r", "12.5", WeightUnit.MetricTon, SnapshotMode.Gross, SnapshotStatus.Valid },
         { new Devices.AveryWeightronix.WI127.Parser(Clock), "\x02  -12.5N0kg\x03\r", "-12.5", WeightUnit.Kilogram, SnapshotMode.Net, SnapshotStatus.Valid },
+        { new Devices.AveryWeightronix.WI127.Parser(Clock), "\x02  -12.5N0t \x03\r", "-12.5", WeightUnit.MetricTon, SnapshotMode.Net, SnapshotStatus.Valid },
         { new Devices.Toledo.T8530.Parser(Clock), "\x02#  001250000000\r", "125", WeightUnit.Pound, SnapshotMode.Gross, SnapshotStatus.Valid },
+        { new Devices.Toledo.T8530.Parser(Clock), "\x02!  001250000000\r", "12500", WeightUnit.Pound, SnapshotMode.Gross, SnapshotStatus.Valid },
         { new Devices.Dini.SCT2200.Parser(Clock), "ST,GS, 4000.00,lb\r\n", "4000.00", WeightUnit.Pound, SnapshotMode.Net, SnapshotStatus.Valid },
     };
 

@@ -2,6 +2,7 @@ using System;
 using System.Threading;
 using System.Threading.Tasks;
 using Ardalis.GuardClauses;
+using Common.Data.Extensions;
 using Data;
 using Microsoft.Extensions.Logging;
 
@@ -72,8 +73,8 @@ namespace Core.Data
             catch (Exception exception)
             {
                 m_logger.LogError(exception, "{Message}", exception.Message);
-                // On failure callers receive the shared default instance, marked as unsuccessful.
-                return Task.FromResult(((bool)false, m_defaultConfigurationData));
+                // On failure callers receive a copy of the defaults, marked as unsuccessful.
+                return Task.FromResult(((bool)false, m_defaultConfigurationData.DeepCopy()));
             }
         }
 
@@ -111,9 +112,9 @@ namespace Core.Data
             catch (Exception exception)
             {
                 m_logger.LogError(exception, "{Message}", exception.Message);
-                // Unreadable stored data falls back to the defaults, and GetAsync still reports
-                // success.
-                return m_defaultConfigurationData;
+                // Unreadable stored data falls back to a copy of the defaults, and GetAsync still
+                // reports success.
+                return m_defaultConfigurationData.DeepCopy();
             }
         }
 
@@ -126,7 +127,7 @@ namespace Core.Data
                 {
                     // Blocks on the async store call, because GetAsync completes synchronously.
                     var setting = m_settings.LastAsync(token).ConfigureAwait(false).GetAwaiter().GetResult();
-                    var configurationData = setting?.Data != null ? GetDeserializedData(setting.Data) : m_defaultConfigurationData;
+                    var configurationData = setting?.Data != null ? GetDeserializedData(setting.Data) : m_defaultConfigurationData.DeepCopy();
                     // The id of the stored row is written onto the returned data, or 0 when
                     // nothing is stored.
                     configurationData.Id = setting?.Id ?? 0;
@@ -154,6 +155,7 @@ namespace Core.Data
             {
                 var configurationSetting = new ConfigurationSetting() { Data = data };
                 await m_settings.AddAsync(configurationSetting, token).ConfigureAwait(false);
+                configurationData.Id = configurationSetting.Id;
             }
 
             // The cache is updated only after the store write succeeds.

@@ -44,9 +44,8 @@ namespace Core.Data
 			{ 
 				get
 				{
-                    // Starting from true and OR-ing the name filter yields true for every row, so
-                    // as written the search text does not narrow the results; narrowing only
-                    // happens if the seed or the combinator changes.
+                    // Begin(true) is only the seed: the combinator drops a constant left side, so
+                    // the predicate is the name filter alone and the search text narrows the results.
                     var predicate = PredicateExtensions.Begin<Indicator>(true).Or(NameFilter(SearchText));
 					return predicate;
                 }

@@ -263,11 +263,10 @@ namespace Core.Connections.Communications
           var read = -1;
           m_socket!.ReceiveTimeout = 1000;
           using var networkStream = new NetworkStream(m_socket, false);
-          var sr = new StreamReader(networkStream);
           Thread.Sleep(50);
           try
           {
-            read = sr.Read();
+            read = networkStream.ReadByte();
           }
           catch (IOException)
           {
@@ -291,7 +290,9 @@ namespace Core.Connections.Communications
     {
       if (!IsOpen)
       {
-        // A closed Socket cannot be reconnected, so a new one is created before every connect.
+        // A closed Socket cannot be reconnected, so a new one is created before every connect,
+        // and the one it replaces is closed.
+        m_socket?.Close();
         InitializeSocket();
         m_socket!.Connect(m_remoteEndpoint);
       }
@@ -493,8 +494,8 @@ namespace Core.Connections.Communications
     /// <summary>
     /// Sends the command, pauses 50 ms so the reply can start arriving, then reads. With
     /// removeEcho, if data arrived but stripping the echo left nothing, it reads again into the
-    /// same buffer until something follows the echo. If nothing arrived at all, it returns an empty
-    /// string.
+    /// same buffer until something follows the echo or a read brings nothing. If nothing arrived at
+    /// all, it returns an empty string.
     /// </summary>
     protected override string WriteCommandToDevice(string command,
       int characterDelay,
@@ -511,16 +512,16 @@ namespace Core.Connections.Communications
       string returnData;
       do
       {
+        var received = builder.Length;
         receiveProcessor.Receive(builder, command);
 
         var data = builder.ToString();
         if (removeEcho)
         {
           var stripped = StripEcho(command, data);
-          if (stripped.Length == 0 && data.Length > 0)
-          {
-            echoStripDone = true;
-          }
+          // Reads again only while the last read brought data, so a device that sends nothing
+          // after the echo ends the loop.
+          echoStripDone = stripped.Length == 0 && data.Length > received;
 
           returnData = stripped;
         }

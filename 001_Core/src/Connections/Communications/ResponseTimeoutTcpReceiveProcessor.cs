@@ -69,6 +69,8 @@ public class ResponseTimeoutTcpReceiveProcessor : ReceiveProcessor
     try
     {
       var inputArray = new byte[1024];
+      // One decoder for all reads of this call keeps a character split across two reads whole.
+      var decoder = m_encoding.GetDecoder();
 
       // The status is reset on every call, which lets one processor be reused across the retries
       // of a command.
@@ -85,7 +87,8 @@ public class ResponseTimeoutTcpReceiveProcessor : ReceiveProcessor
         if (m_networkStream.DataAvailable)
         {
           var bytesRead = m_networkStream.Read(inputArray, 0, inputArray.Length);
-          var inputText = m_encoding.GetString(inputArray, 0, bytesRead);
+          var inputChars = new char[m_encoding.GetMaxCharCount(bytesRead)];
+          var inputText = new string(inputChars, 0, decoder.GetChars(inputArray, 0, bytesRead, inputChars, 0));
 
           if (StripLinefeeds)
           {

@@ -45,6 +45,8 @@ public class WaitDelayTcpReceiveProcessor : ReceiveProcessor
     // Truncated to whole milliseconds, so 400.9 ms becomes 400.
     var time = (int)m_waitDelay.TotalMilliseconds;
     var inputArray = new byte[1024];
+    // One decoder for all reads of this call keeps a character split across two reads whole.
+    var decoder = m_encoding.GetDecoder();
 
     m_receiveProcessStatus = ReceiveProcessStatus.Unknown;
 
@@ -57,7 +59,8 @@ public class WaitDelayTcpReceiveProcessor : ReceiveProcessor
       if (m_networkStream.DataAvailable)
       {
         var bytesRead = m_networkStream.Read(inputArray, 0, inputArray.Length);
-        var inputText = m_encoding.GetString(inputArray, 0, bytesRead);
+        var inputChars = new char[m_encoding.GetMaxCharCount(bytesRead)];
+        var inputText = new string(inputChars, 0, decoder.GetChars(inputArray, 0, bytesRead, inputChars, 0));
 
         // Each non-empty read restarts the stopwatch, so Receive returns only after a full
         // waitDelay with no data. A device that sends continuously keeps it reading until a

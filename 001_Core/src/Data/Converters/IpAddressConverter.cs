@@ -22,6 +22,8 @@ namespace Core.Data.Converters
             }
             else
             {
+                // An object or array is skipped whole, so the reader ends on its last token.
+                reader.Skip();
                 return IPAddress.Loopback;
             }
         }

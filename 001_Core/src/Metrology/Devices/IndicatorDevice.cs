@@ -200,8 +200,8 @@ namespace Core.Metrology.Devices
         }
 
         /// <summary>
-        /// Runs only when the link itself is closed. It then resets the failure count, replaces the
-        /// token source and starts a new reader loop.
+        /// Runs only when the link itself is closed. It then resets the failure count, cancels and
+        /// replaces the token source and starts a new reader loop.
         /// </summary>
         private void TryOpenIfClosed()
         {
@@ -210,16 +210,18 @@ namespace Core.Metrology.Devices
                 m_communications.Open();
                 CommunicationsSuccess();
 
+                // The reader loop of the link that dropped is cancelled, so one loop serves the link.
+                m_channelCancellationTokenSource?.Cancel();
                 m_channelCancellationTokenSource?.Dispose();
-                m_channelCancellationTokenSource = new CancellationTokenSource();
+                var cancellationTokenSource = m_channelCancellationTokenSource = new CancellationTokenSource();
 
                 m_channelReaderTask = Task.Factory.StartNew(async () =>
                 {
-                    await foreach (var item in m_channel.Reader.ReadAllAsync(m_channelCancellationTokenSource.Token))
+                    await foreach (var item in m_channel.Reader.ReadAllAsync(cancellationTokenSource.Token))
                     {
-                        // Stops before running an item dequeued after cancellation. The field is
-                        // read each time, so this tests whichever token source is current.
-                        if (m_channelCancellationTokenSource.IsCancellationRequested)
+                        // Stops before running an item dequeued after cancellation of this loop's
+                        // own token source.
+                        if (cancellationTokenSource.IsCancellationRequested)
                         {
                             return;
                         }
@@ -236,7 +238,7 @@ namespace Core.Metrology.Devices
                             Console.WriteLine("Indicator Device Channel Reader Item Failed:" + item.Message.ToString());
                         }
                     }
-                }, m_channelCancellationTokenSource.Token);
+                }, cancellationTokenSource.Token);
             }
         }
 

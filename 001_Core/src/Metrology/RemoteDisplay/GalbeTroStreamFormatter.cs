@@ -68,14 +68,14 @@ public sealed class GalbeTroStreamFormatter : IStreamFormatter
             .ToString(CultureInfo.InvariantCulture);
 
         // Text of up to seven characters is right-aligned in seven; for example, 1234.5 becomes "
-        // 1234.5". Anything longer is shown as OVERFL instead of digits.
+        // 1234.5". Anything longer is shown as OVERFL, right-aligned in the same seven.
         if (weightAsText.Length < 8)
         {
             builder.Append(weightAsText.PadLeft(7, ' '));
             return;
         }
 
-        builder.Append("  OVERFL");
+        builder.Append(" OVERFL");
     }
 
     private static void AddStatusField(Snapshot snapshot, StringBuilder builder)

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Ardalis.GuardClauses;
 using Common;
 using Core.Metrology.Data;
@@ -6,8 +7,8 @@ using Microsoft.Extensions.Logging;
 namespace Core.Metrology.RemoteDisplay;
 
 /// <summary>
-/// The displays dictionary is not guarded by the cache lock. It is used by the sender, SetLights
-/// and RestartAsync.
+/// The displays dictionary is not guarded by the cache lock: it is a concurrent dictionary, used by
+/// the sender, SetLights and RestartAsync.
 /// </summary>
 public class RemoteQueue : IRemoteQueue
 {
@@ -22,7 +23,7 @@ public class RemoteQueue : IRemoteQueue
 
 	// the lock for the snapshot cache
 	private readonly object m_cacheLock = new();
-	private readonly Dictionary<string, IRemoteDisplay> m_displays = [];
+	private readonly ConcurrentDictionary<string, IRemoteDisplay> m_displays = [];
 
 	public RemoteQueue(
 		ILogger<RemoteQueue> logger,
@@ -49,19 +50,19 @@ public class RemoteQueue : IRemoteQueue
 	public void SetLights(int indicatorId, int scaleId, LightState lightState)
 	{
 		var key = GetKey(indicatorId, scaleId);
-		if (m_displays.ContainsKey(key))
+		if (m_displays.TryGetValue(key, out var display))
 		{
 			switch (lightState)
 			{
 				case LightState.Red:
-					m_displays[key].SetRedLight();
+					display.SetRedLight();
 					break;
 				case LightState.Green:
-					m_displays[key].SetGreenLight();
+					display.SetGreenLight();
 					break;
 				case LightState.Off:
 				default:
-					m_displays[key].ClearLights();
+					display.ClearLights();
 					break;
 			}
 		}
@@ -185,8 +186,8 @@ public class RemoteQueue : IRemoteQueue
 		foreach (var snapshot in all)
 		{
 			var key = GetKey(snapshot);
-			// If creation fails, nothing is added, so the indexer below throws, the catch swallows
-			// it, and creation is retried on the next run.
+			// If creation fails, nothing is added, so the indexer below throws, the catch logs it,
+			// and creation is retried on the next run.
 			if (!m_displays.ContainsKey(key))
 			{
 				// we don't want a single display issue to stop us from being able
@@ -203,7 +204,7 @@ public class RemoteQueue : IRemoteQueue
 				}
 				if (display is not null)
 				{
-					m_displays.Add(key, display);
+					m_displays.TryAdd(key, display);
 				}
 			}
 
@@ -215,9 +216,10 @@ public class RemoteQueue : IRemoteQueue
 					? Snapshot.InvalidFromExisting(snapshot)
 					: snapshot);
 			}
-			catch (Exception)
+			catch (Exception ex)
 			{
 				// don't hang the entire outgoing queue for one failed display
+				m_logger.LogError(ex, "{Message}", ex.Message);
 			}
 		}
 	}

@@ -85,7 +85,7 @@ public class Parser : IWeightDataParser
 			return Metrology.Data.WeightUnit.Kilogram;
 		}
 
-		if (string.Compare(s12, "t", StringComparison.OrdinalIgnoreCase) == 0)
+		if (string.Compare(s12, "tn", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.ShortTon;
 		}

@@ -97,7 +97,7 @@ public class Parser : IWeightDataParser
 			return Metrology.Data.WeightUnit.Kilogram;
 		}
 
-		if (string.Compare(s14, "t", StringComparison.OrdinalIgnoreCase) == 0)
+		if (string.Compare(s14, "tn", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.ShortTon;
 		}

@@ -12,10 +12,10 @@ namespace Core.Metrology.Devices.Dini.SCT2200;
 public class Parser : IWeightDataParser
 {
     /// <summary>
-    /// Up to two digits or spaces; zero characters are allowed, so a frame with no address still
-    /// matches.
+    /// Up to two digits or spaces and the comma after them; zero characters are allowed, so a
+    /// frame with no address still matches.
     /// </summary>
-    const string ADDRESS_REGEX = @"([ \d]{0,2})";         // address (always 2 characters long).
+    const string ADDRESS_REGEX = @"([ \d]{0,2})\,?";     // address (always 2 characters long) and its comma.
     const string STATUS_REGEX = @"(\w{2})\,";             // status string (2 letters followed by a comma). 
     const string WEIGH_MODE_REGEX = @"(\w{2})\,";         // weigh mode string (2 letters followed by a comma).
     /// <summary>

@@ -15,7 +15,7 @@ public class ScaleDevice : IScaleDevice
     /// Same pattern pieces as the parser; they must stay identical or frames accepted here will be
     /// rejected there.
     /// </summary>
-    const string ADDRESS_REGEX = @"([ \d]{0,2})";         // address (always 2 characters long).
+    const string ADDRESS_REGEX = @"([ \d]{0,2})\,?";     // address (always 2 characters long) and its comma.
     const string STATUS_REGEX = @"(\w{2})\,";             // status string (2 letters followed by a comma). 
     const string WEIGH_MODE_REGEX = @"(\w{2})\,";         // weigh mode string (2 letters followed by a comma).
     const string LIVE_WEIGHT_REGEX = @"([ \.\-\d]{8})\,"; // live weight (unscaled binary), signed 32bit.

@@ -147,15 +147,15 @@ public class Parser : IWeightDataParser
     }
 
     /// <summary>
-    /// Only the low three bits count, so the range is 0 to 7; settings 0 to 2 leave the value
-    /// unscaled.
+    /// Only the low three bits count, so the range is 0 to 7; settings 0 and 1 add the two or one
+    /// trailing zeros the field leaves out, and setting 2 leaves the value unscaled.
     /// </summary>
     private static double GetMultiplier(byte statusA)
     {
         return (statusA & 0x07) switch
         {
-            0 => 1,
-            1 => 1,
+            0 => 100,
+            1 => 10,
             2 => 1,
             3 => .1,
             4 => .01,
