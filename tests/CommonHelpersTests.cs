@@ -1,9 +1,12 @@
+using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;
 using Ardalis.GuardClauses;
 using Common;
 using Common.Data.Base;
 using Common.Data.Extensions;
 using Common.Extensions;
+using Core.Metrology.Data;
+using Newtonsoft.Json.Linq;
 
 namespace Tests;
 
@@ -70,6 +73,8 @@ public class CommonHelpersTests
 
         box.Name = null;
         Assert.False(box.IsValid);
+        Assert.False(new Box().IsValid);
+        Assert.Equal("The Name field is required.", ((IDataErrorInfo)new Box())["Name"]);
         Assert.True(box.IsTransientEntity);
         Assert.NotEqual(box, new Box { Name = "third" });
         Assert.Equal(new Box { Id = 5 }, new Box { Id = 5 });
@@ -78,17 +83,19 @@ public class CommonHelpersTests
     [Fact]
     public void ValueObjectsAreEqualByTheirValuesInOrder()
     {
-        Assert.Equal(new Money(12.5m, "USD"), new Money(12.5m, "USD"));
-        Assert.Equal(new Money(12.5m, "USD").GetHashCode(), new Money(12.5m, "USD").GetHashCode());
-        Assert.NotEqual(new Money(12.5m, "USD"), new Money(12.5m, "EUR"));
-        Assert.NotEqual(new Money(12.5m, null), new Money(12.5m, "EUR"));
-        Assert.Equal(new Money(12.5m, null), new Money(12.5m, null));
+        Assert.Equal(new Values(12.5m, "USD"), new Values(12.5m, "USD"));
+        Assert.Equal(new Values(12.5m, "USD").GetHashCode(), new Values(12.5m, "USD").GetHashCode());
+        Assert.NotEqual(new Values(12.5m, "USD"), new Values(12.5m, "EUR"));
+        Assert.NotEqual(new Values(12.5m, null), new Values(12.5m, "EUR"));
+        Assert.Equal(new Values(12.5m, null), new Values(12.5m, null));
+        Assert.False(new Values(12.5m, "USD").Equals(new Values(12.5m)));
+        Assert.False(new Values(12.5m).Equals(new Values(12.5m, "USD")));
     }
 
     [Fact]
     public void DeepCopySharesNothingAndReadsWholeNumbersAsInt()
     {
-        var values = new Dictionary<string, object> { ["count"] = 3L, ["name"] = "Hopper" };
+        var values = new Dictionary<string, object> { ["count"] = 3L, ["sizes"] = new[] { 1, 2 }, ["name"] = "Hopper" };
         var list = new List<int> { 1 };
 
         var valuesCopy = values.DeepCopy();
@@ -97,8 +104,33 @@ public class CommonHelpersTests
         list.Add(2);
 
         Assert.Equal(3, Assert.IsType<int>(valuesCopy["count"]));
+        Assert.Equal([1, 2], Assert.IsType<JArray>(valuesCopy["sizes"]).Select(x => (int)x));
         Assert.Equal("Hopper", valuesCopy["name"]);
         Assert.Equal([1], listCopy);
+        Assert.Equal([5L], new List<long> { 5 }.DeepCopy());
+    }
+
+    [Fact]
+    public void EnumTextIsReadFromTheFieldOfTheValue()
+    {
+        Assert.Equal(("kg", "Kilogram"), (EnumAbbreviationAttribute.FromType(WeightUnit.Kilogram), EnumDescriptionAttribute.FromType(WeightUnit.Kilogram)));
+        Assert.Equal(("", ""), (EnumAbbreviationAttribute.FromType((WeightUnit)9), EnumDescriptionAttribute.FromType((WeightUnit)9)));
+    }
+
+    [Fact]
+    public async Task PeriodicStopsAfterTheActionFailsAndCanStartAgain()
+    {
+        var periodic = new Periodic(TimeSpan.FromMilliseconds(10));
+
+        periodic.Start(() => throw new TimeoutException());
+        await Task.Delay(200);
+        await Assert.ThrowsAsync<TimeoutException>(periodic.StopAsync);
+        Assert.False(periodic.IsStarted);
+
+        periodic.Start(() => throw new OperationCanceledException());
+        await Task.Delay(200);
+        await Assert.ThrowsAnyAsync<OperationCanceledException>(periodic.StopAsync);
+        Assert.False(periodic.IsStarted);
     }
 
     [Fact]
@@ -126,12 +158,8 @@ public class CommonHelpersTests
         }
     }
 
-    private class Money(decimal amount, string currency) : ValueObject
+    private class Values(params object[] values) : ValueObject
     {
-        protected override IEnumerable<object> GetAtomicValues()
-        {
-            yield return amount;
-            yield return currency;
-        }
+        protected override IEnumerable<object> GetAtomicValues() => values;
     }
 }

@@ -65,9 +65,11 @@ public sealed class EnumAbbreviationAttribute : Attribute
     /// <remarks>This is the preferred method to use to get the abbreviation for a enum as the value could have been generated and not pre-defined.</remarks>
     public static string FromType(object o)
     {
-        var attribute = (EnumAbbreviationAttribute)o.GetType().GetCustomAttributes(typeof(EnumAbbreviationAttribute), false)[0];
+        // The attribute sits on the enum's fields, so the field of the value is read; a generated
+        // value that no field holds has none.
+        var attribute = (EnumAbbreviationAttribute?)o.GetType().GetField(o.ToString()!)?.GetCustomAttribute(typeof(EnumAbbreviationAttribute), false);
 
-        return attribute.Abbreviation;
+        return attribute?.Abbreviation ?? string.Empty;
     }
 
     public string Abbreviation { get; set; } = string.Empty;

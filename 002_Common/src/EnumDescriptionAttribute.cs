@@ -63,9 +63,11 @@ public sealed class EnumDescriptionAttribute : Attribute
     /// <remarks>This is the preferred method to use to get the description for a enum as the value could have been generated and not pre-defined.</remarks>
     public static string FromType(object o)
     {
-        var attribute = (EnumDescriptionAttribute)o.GetType().GetCustomAttributes(typeof(EnumDescriptionAttribute), false)[0];
+        // The attribute sits on the enum's fields, so the field of the value is read; a generated
+        // value that no field holds has none.
+        var attribute = (EnumDescriptionAttribute?)o.GetType().GetField(o.ToString()!)?.GetCustomAttribute(typeof(EnumDescriptionAttribute), false);
 
-        return attribute.Description;
+        return attribute?.Description ?? string.Empty;
     }
 
     public string Description { get; set; } = string.Empty;

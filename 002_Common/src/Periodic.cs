@@ -54,12 +54,18 @@ public class Periodic : IPeriodic
         // awaited to completion, since the token is not passed to it.
         this.m_cancellationTokenSource.Cancel();
 
-        await this.m_timerTask.ConfigureAwait(false);
-
-        this.m_cancellationTokenSource.Dispose();
-        this.m_cancellationTokenSource = new CancellationTokenSource();
-        this.m_timerTask = null;
-        this.IsStarted = false;
+        try
+        {
+            await this.m_timerTask.ConfigureAwait(false);
+        }
+        finally
+        {
+            // Reset even when the action's exception is rethrown, so Start works again.
+            this.m_cancellationTokenSource.Dispose();
+            this.m_cancellationTokenSource = new CancellationTokenSource();
+            this.m_timerTask = null;
+            this.IsStarted = false;
+        }
     }
 
     private async Task DoWorkAsync()
@@ -77,9 +83,10 @@ public class Periodic : IPeriodic
                 }
             }
         }
-        catch (OperationCanceledException)
+        catch (OperationCanceledException) when (this.m_cancellationTokenSource.IsCancellationRequested)
         {
-            // Expected when cancellation token is triggered
+            // Expected when cancellation token is triggered; the action's own cancellation is
+            // rethrown by StopAsync like any other exception
             // Task cancelled, nothing to do here
         }
     }

@@ -39,8 +39,14 @@ namespace Common.Data.Base
             get
             {
                 StringBuilder sb = new StringBuilder();
-                // Only properties already present in the store are validated. A property never
-                // read or set through GetValue or SetValue, such as Id, adds no error here.
+                // Reading each property that carries a validation attribute puts a store-backed
+                // one never read or set into the store, so it is validated with the rest. A plain
+                // property, such as Id, adds no error here.
+                foreach (var property in GetType().GetProperties().Where(x => x.IsDefined(typeof(ValidationAttribute), true)))
+                {
+                    property.GetValue(this);
+                }
+
                 foreach (string propertyName in m_values.Keys)
                 {
                     string error = OnValidate(propertyName);
@@ -347,8 +353,9 @@ namespace Common.Data.Base
         {
             if (!m_values.TryGetValue(propertyName, out var value))
             {
-                // Missing entries are read from the property's current value and cached. A name
-                // matching no property throws ArgumentException.
+                // Missing entries are read from the property's current value and cached; the getter
+                // of a store-backed property may have stored it already. A name matching no
+                // property throws ArgumentException.
                 var property = TypeDescriptor.GetProperties(GetType()).Find(propertyName, false);
                 if (property == null)
                 {
@@ -356,7 +363,7 @@ namespace Common.Data.Base
                 }
                 value = property.GetValue(this);
 
-                m_values.Add(propertyName, value);
+                m_values[propertyName] = value;
             }
             return value;
         }

@@ -33,7 +33,9 @@ namespace Common.Data.Base
             // a stable order.
             IEnumerator<object> thisValues = GetAtomicValues().GetEnumerator();
             IEnumerator<object> otherValues = other.GetAtomicValues().GetEnumerator();
-            while (thisValues.MoveNext() && otherValues.MoveNext())
+            // Both sides advance on every pass, so a value left over on either side is seen.
+            bool thisHasValue, otherHasValue;
+            while ((thisHasValue = thisValues.MoveNext()) & (otherHasValue = otherValues.MoveNext()))
             {
                 // A null on one side only means unequal. Two nulls count as equal and skip the
                 // Equals call.
@@ -43,7 +45,7 @@ namespace Common.Data.Base
                     return false;
             }
 
-            return !thisValues.MoveNext() && !otherValues.MoveNext();
+            return !thisHasValue && !otherHasValue;
         }
 
         /// <summary>

@@ -19,8 +19,15 @@ public class ParseNumbersAsInt32Converter : JsonConverter
 
     public override object? ReadJson(JsonReader reader, Type objectType, object? existingValue, JsonSerializer serializer)
     {
-        // Whole numbers outside the int range make Convert.ToInt32 throw OverflowException.
-        return reader.Value is not null && reader.Value is long ? Convert.ToInt32(reader.Value) : reader.Value;
+        // A nested object or array is read whole. Whole numbers are narrowed only for object
+        // members, since a long member takes a long; outside the int range Convert.ToInt32 throws
+        // OverflowException.
+        if (reader.TokenType is JsonToken.StartObject or JsonToken.StartArray)
+        {
+            return serializer.Deserialize(reader);
+        }
+
+        return objectType == typeof(object) && reader.Value is long ? Convert.ToInt32(reader.Value) : reader.Value;
     }
 
     public override void WriteJson(JsonWriter writer, object? value, JsonSerializer serializer)
