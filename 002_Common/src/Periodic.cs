@@ -85,9 +85,9 @@ public class Periodic : IPeriodic
         }
         catch (OperationCanceledException) when (this.m_cancellationTokenSource.IsCancellationRequested)
         {
-            // Expected when cancellation token is triggered; the action's own cancellation is
-            // rethrown by StopAsync like any other exception
-            // Task cancelled, nothing to do here
+            // Expected when cancellation token is triggered
+            // Task cancelled, nothing to do here. The action's own cancellation is not caught, so
+            // StopAsync rethrows it like any other exception.
         }
     }
 }
