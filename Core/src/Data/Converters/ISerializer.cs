@@ -7,6 +7,6 @@ namespace Core.Data.Converters
     /// Reads back text produced by Serialize into a T.
     /// </summary>
     T Deserialize(string serializedData);
-    string Serialize(T valueT);
+    string Serialize(T value);
   }
 }

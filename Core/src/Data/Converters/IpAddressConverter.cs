@@ -18,7 +18,7 @@ namespace Core.Data.Converters
         {
             if (reader.TokenType == JsonTokenType.String)
             {
-                return IPAddress.TryParse(reader.GetString(), out var valueT) ? valueT : IPAddress.Loopback;
+                return IPAddress.TryParse(reader.GetString(), out var address) ? address : IPAddress.Loopback;
             }
             else
             {

@@ -13,9 +13,9 @@ namespace Core.Data.Converters
             return JsonSerializer.Deserialize<T>(serializedData, GetOptions());
         }
 
-        public string Serialize(T? valueT)
+        public string Serialize(T? value)
         {
-            return JsonSerializer.Serialize(valueT, GetOptions());
+            return JsonSerializer.Serialize(value, GetOptions());
         }
 
         /// <summary>

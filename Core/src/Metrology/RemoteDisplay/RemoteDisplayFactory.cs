@@ -36,11 +36,9 @@ public class RemoteDisplayFactory : IRemoteDisplayFactory
 		var indicator = await indicators.GetAsync(db, indicatorId, cancellationToken).ConfigureAwait(false);
 		var scale = indicator?.Scales.FirstOrDefault(x => x.Id == scaleId);
 		var display = scale?.RemoteDisplay;
-		var rdFactory = (display is not null && display.RemoteDisplayKind == "LaserLight 2")
+		return (display is not null && display.RemoteDisplayKind == "LaserLight 2")
 			? CreateLaserLight2(display)
 			: new NullRemoteDisplay();
-
-		return rdFactory;
 	}
 
 	private IRemoteDisplay CreateLaserLight2(global::Data.RemoteDisplay display)

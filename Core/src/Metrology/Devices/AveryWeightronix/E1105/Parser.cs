@@ -49,10 +49,10 @@ public class Parser : IWeightDataParser
 	{
 		// The character at index 8 is the mode. Only G, in either case, is gross; anything else
 		// becomes net.
-		var s9 = response[8].ToString();
+		var mode = response[8].ToString();
 		return result with
 		{
-			Mode = (string.Compare(s9, "g", StringComparison.OrdinalIgnoreCase) == 0) ? Metrology.Data.SnapshotMode.Gross : Metrology.Data.SnapshotMode.Net
+			Mode = (string.Compare(mode, "g", StringComparison.OrdinalIgnoreCase) == 0) ? Metrology.Data.SnapshotMode.Gross : Metrology.Data.SnapshotMode.Net
 		};
 	}
 
@@ -60,8 +60,8 @@ public class Parser : IWeightDataParser
 	{
 		// Indexes 13 and 14 carry the status, so the reply must be at least 15 characters long.
 		// Only U marks overload. This parser never sets motion.
-		var s13 = response.Substring(13, 2).Replace(" ", "").ToLower();
-		var overload = string.Compare(s13, "U", StringComparison.OrdinalIgnoreCase) == 0;
+		var status = response.Substring(13, 2).Replace(" ", "").ToLower();
+		var overload = string.Compare(status, "U", StringComparison.OrdinalIgnoreCase) == 0;
 
 		return result with
 		{
@@ -74,23 +74,23 @@ public class Parser : IWeightDataParser
 	static Metrology.Data.WeightUnit ExtractUnits(string response)
 	{
 		// Indexes 10 and 11 hold the unit. Unrecognised text maps to Unknown.
-		var s12 = response.Substring(10, 2).Replace(" ", "").ToLower();
-		if (string.Compare(s12, "lb", StringComparison.OrdinalIgnoreCase) == 0)
+		var units = response.Substring(10, 2).Replace(" ", "").ToLower();
+		if (string.Compare(units, "lb", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.Pound;
 		}
 
-		if (string.Compare(s12, "kg", StringComparison.OrdinalIgnoreCase) == 0)
+		if (string.Compare(units, "kg", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.Kilogram;
 		}
 
-		if (string.Compare(s12, "tn", StringComparison.OrdinalIgnoreCase) == 0)
+		if (string.Compare(units, "tn", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.ShortTon;
 		}
 
-		if (string.Compare(s12, "t", StringComparison.OrdinalIgnoreCase) == 0)
+		if (string.Compare(units, "t", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.MetricTon;
 		}

@@ -49,10 +49,10 @@ public class Parser : IWeightDataParser
 	{
 		// The character at index 8 is the mode. Only G, in either case, means gross; every other
 		// character is treated as net.
-		var s9 = response[8].ToString();
+		var mode = response[8].ToString();
 		return result with
 		{
-			Mode = (string.Compare(s9, "g", StringComparison.OrdinalIgnoreCase) == 0) ? Metrology.Data.SnapshotMode.Gross : Metrology.Data.SnapshotMode.Net
+			Mode = (string.Compare(mode, "g", StringComparison.OrdinalIgnoreCase) == 0) ? Metrology.Data.SnapshotMode.Gross : Metrology.Data.SnapshotMode.Net
 		};
 	}
 
@@ -60,9 +60,9 @@ public class Parser : IWeightDataParser
 	{
 		// The character at index 9 is the status: 1 is motion, 2 is overload, anything else is
 		// valid. Motion is assigned last, so it takes precedence.
-		var s11 = response[9].ToString();
-		var motion = string.Compare(s11, "1", StringComparison.OrdinalIgnoreCase) == 0;
-		var overload = string.Compare(s11, "2", StringComparison.OrdinalIgnoreCase) == 0;
+		var statusCode = response[9].ToString();
+		var motion = string.Compare(statusCode, "1", StringComparison.OrdinalIgnoreCase) == 0;
+		var overload = string.Compare(statusCode, "2", StringComparison.OrdinalIgnoreCase) == 0;
 
 		var status = Metrology.Data.SnapshotStatus.Valid;
 		if (overload)
@@ -86,23 +86,23 @@ public class Parser : IWeightDataParser
 	{
 		// Indexes 10 and 11 hold the unit, with spaces removed. A unit that is not recognised
 		// yields Unknown instead of failing the reading.
-		var s14 = response.Substring(10, 2).Replace(" ", "").ToLower();
-		if (string.Compare(s14, "lb", StringComparison.OrdinalIgnoreCase) == 0)
+		var units = response.Substring(10, 2).Replace(" ", "").ToLower();
+		if (string.Compare(units, "lb", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.Pound;
 		}
 
-		if (string.Compare(s14, "kg", StringComparison.OrdinalIgnoreCase) == 0)
+		if (string.Compare(units, "kg", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.Kilogram;
 		}
 
-		if (string.Compare(s14, "tn", StringComparison.OrdinalIgnoreCase) == 0)
+		if (string.Compare(units, "tn", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.ShortTon;
 		}
 
-		if (string.Compare(s14, "t", StringComparison.OrdinalIgnoreCase) == 0)
+		if (string.Compare(units, "t", StringComparison.OrdinalIgnoreCase) == 0)
 		{
 			return Metrology.Data.WeightUnit.MetricTon;
 		}

@@ -67,13 +67,13 @@ public class Parser : IWeightDataParser
         if (match.Success)
         {
             string status = match.Groups[2].Value;
-            string waitMode = match.Groups[3].Value;
+            string weighMode = match.Groups[3].Value;
             string weight = match.Groups[4].Value.Trim();
             string units = match.Groups[5].Value;
 
             // Mode and status are set before the weight is parsed, but a parse failure returns a
             // new invalid snapshot that discards them.
-            ExtractMode(waitMode, ref result);
+            ExtractMode(weighMode, ref result);
             ExtractStatus(status, ref result);
 
             string trimmedFieldToParse = TrimWeightSubsection(weight);
