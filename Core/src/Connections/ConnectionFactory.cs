@@ -1,7 +1,6 @@
 using Ardalis.GuardClauses;
 using Common;
 using Core.Connections.Communications;
-using Microsoft.EntityFrameworkCore.Query;
 
 namespace Core.Connections
 {

@@ -68,13 +68,13 @@ namespace Core.Data
             {
                 // After the first successful load, reads come from the cache and do not touch the
                 // store again.
-                return Task.FromResult(((bool)true, TryGet(token)));
+                return Task.FromResult((true, TryGet(token)));
             }
             catch (Exception exception)
             {
                 m_logger.LogError(exception, "{Message}", exception.Message);
                 // On failure callers receive a copy of the defaults, marked as unsuccessful.
-                return Task.FromResult(((bool)false, m_defaultConfigurationData.DeepCopy()));
+                return Task.FromResult((false, m_defaultConfigurationData.DeepCopy()));
             }
         }
 
@@ -121,7 +121,7 @@ namespace Core.Data
         private ConfigurationData TryGet(CancellationToken token)
         {
             // Checked without the lock, so the cache only needs loading once.
-            if (m_currentConfigurationData == null!)
+            if (m_currentConfigurationData == null)
             {
                 lock (m_configurationLock)
                 {
@@ -146,7 +146,7 @@ namespace Core.Data
             var setting = await m_settings.LastAsync(token).ConfigureAwait(false);
             // Only the last stored setting is overwritten; a new row is added only when the store
             // is empty.
-            if (setting != null!)
+            if (setting != null)
             {
                 setting.Data = data;
                 await m_settings.UpdateAsync(setting.Id, setting, token).ConfigureAwait(false);

@@ -31,10 +31,9 @@ namespace Core.Data
 
             // The parameter name must match the constructor parameter "settings" of Configuration,
             // or the value passed here will not be used for it.
-            var configuration = m_scope.Resolve<IConfiguration>(
+            return m_scope.Resolve<IConfiguration>(
                 new NamedParameter("settings", settings)
             );
-            return configuration;
         }
     }
 }

@@ -205,7 +205,7 @@ public class ConfigurationSettings : IConfigurationSettings
             var res = m_context.ConfigurationSettings.Attach(entity);
             // Setting Modified makes SaveChanges issue an UPDATE for the whole row rather than an
             // INSERT for an untracked entity.
-            res.State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+            res.State = EntityState.Modified;
 
             m_context.SaveChanges();
 
@@ -220,7 +220,7 @@ public class ConfigurationSettings : IConfigurationSettings
         if (entity is not null && entity.IsValid())
         {
             var res = m_context.ConfigurationSettings.Attach(entity);
-            res.State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+            res.State = EntityState.Modified;
             await m_context.SaveChangesAsync(token).ConfigureAwait(false);
 
             return res.Entity;

@@ -8,6 +8,7 @@ using Data;
 using Microsoft.EntityFrameworkCore;
 using System;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Threading;
 using System.Threading.Tasks;
 
@@ -26,7 +27,7 @@ namespace Core.Data
 			/// otherwise an indicator matches when any of its scales has a name containing the
 			/// trimmed text.
 			/// </summary>
-			private static System.Linq.Expressions.Expression<Func<Indicator, bool>> NameFilter(string filter)
+			private static Expression<Func<Indicator, bool>> NameFilter(string filter)
 			{
 				var filtered = (filter != null ? filter.Trim() : string.Empty);
 
@@ -40,14 +41,13 @@ namespace Core.Data
 				}
 			}
 
-			public System.Linq.Expressions.Expression<Func<Indicator, bool>> Predicate
+			public Expression<Func<Indicator, bool>> Predicate
 			{ 
 				get
 				{
                     // Begin(true) is only the seed: the combinator drops a constant left side, so
                     // the predicate is the name filter alone and the search text narrows the results.
-                    var predicate = PredicateExtensions.Begin<Indicator>(true).Or(NameFilter(SearchText));
-					return predicate;
+                    return PredicateExtensions.Begin<Indicator>(true).Or(NameFilter(SearchText));
                 }
 			}
 
@@ -110,7 +110,7 @@ namespace Core.Data
             }
         }
 
-        public System.Collections.Generic.IEnumerable<Indicator> All(IApplicationDbContext context, string orderBy)
+        public IEnumerable<Indicator> All(IApplicationDbContext context, string orderBy)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -119,7 +119,7 @@ namespace Core.Data
 			return GetIndicatorsQueryable(context).OrderBy(orderBy).ToList();
 		}
 
-        public async Task<System.Collections.Generic.IEnumerable<Indicator>> AllAsync(IApplicationDbContext context, string orderBy, CancellationToken token = default)
+        public async Task<IEnumerable<Indicator>> AllAsync(IApplicationDbContext context, string orderBy, CancellationToken token = default)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -135,7 +135,7 @@ namespace Core.Data
 			return context.Indicators.Count();
 		}
 
-        public int Count(IApplicationDbContext context, System.Linq.Expressions.Expression<Func<Indicator, bool>> predicate)
+        public int Count(IApplicationDbContext context, Expression<Func<Indicator, bool>> predicate)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -149,7 +149,7 @@ namespace Core.Data
 			return context.Indicators.CountAsync(token);
 		}
 
-        public Task<int> CountAsync(IApplicationDbContext context, System.Linq.Expressions.Expression<Func<Indicator, bool>> predicate, CancellationToken token = default)
+        public Task<int> CountAsync(IApplicationDbContext context, Expression<Func<Indicator, bool>> predicate, CancellationToken token = default)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -207,14 +207,14 @@ namespace Core.Data
 			return context.Indicators.AnyAsync(ExistsPredicate(entity), token);
 		}
 
-        public System.Collections.Generic.IEnumerable<Indicator> Find(IApplicationDbContext context, System.Linq.Expressions.Expression<Func<Indicator, bool>> predicate, string orderBy)
+        public IEnumerable<Indicator> Find(IApplicationDbContext context, Expression<Func<Indicator, bool>> predicate, string orderBy)
         {
 			Guard.Against.Null(context, nameof(context));
 
 			return GetIndicatorsQueryable(context).Where(predicate).OrderBy(orderBy).ToList();
 		}
 
-        public async Task<System.Collections.Generic.IEnumerable<Indicator>> FindAsync(IApplicationDbContext context, System.Linq.Expressions.Expression<Func<Indicator, bool>> predicate, string orderBy, CancellationToken token = default)
+        public async Task<IEnumerable<Indicator>> FindAsync(IApplicationDbContext context, Expression<Func<Indicator, bool>> predicate, string orderBy, CancellationToken token = default)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -265,7 +265,7 @@ namespace Core.Data
 		/// Pages matching indicators in descending order, newest id first when orderBy is null or
 		/// empty; e.g. skip 20 and pageSize 10 returns rows 21 to 30 of that order.
 		/// </summary>
-		public async Task<System.Collections.Generic.IEnumerable<Indicator>> OrderedDescendingPagedSearchAsync(IApplicationDbContext context, SearchCriteria criteria, int skip, int pageSize, string orderBy, CancellationToken token = default)
+		public async Task<IEnumerable<Indicator>> OrderedDescendingPagedSearchAsync(IApplicationDbContext context, SearchCriteria criteria, int skip, int pageSize, string orderBy, CancellationToken token = default)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -284,7 +284,7 @@ namespace Core.Data
 		/// Ascending counterpart of the descending search, falling back to id order when orderBy is
 		/// null or empty.
 		/// </summary>
-		public async Task<System.Collections.Generic.IEnumerable<Indicator>> OrderedPagedSearchAsync(IApplicationDbContext context, SearchCriteria criteria, int skip, int pageSize, string orderBy, CancellationToken token = default)
+		public async Task<IEnumerable<Indicator>> OrderedPagedSearchAsync(IApplicationDbContext context, SearchCriteria criteria, int skip, int pageSize, string orderBy, CancellationToken token = default)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -297,28 +297,28 @@ namespace Core.Data
 			return await queryable.ToListAsync(token).ConfigureAwait(false);
 		}
 
-		public System.Collections.Generic.IEnumerable<Indicator> PagedAll(IApplicationDbContext context, int skip, int pageSize, string orderBy)
+		public IEnumerable<Indicator> PagedAll(IApplicationDbContext context, int skip, int pageSize, string orderBy)
         {
 			Guard.Against.Null(context, nameof(context));
 
 			return GetIndicatorsQueryable(context).OrderBy(orderBy).Skip(skip).Take(pageSize).ToList();
 		}
 
-        public async Task<System.Collections.Generic.IEnumerable<Indicator>> PagedAllAsync(IApplicationDbContext context, int skip, int pageSize, string orderBy, CancellationToken token = default)
+        public async Task<IEnumerable<Indicator>> PagedAllAsync(IApplicationDbContext context, int skip, int pageSize, string orderBy, CancellationToken token = default)
         {
 			Guard.Against.Null(context, nameof(context));
 
             return await GetIndicatorsQueryable(context).OrderBy(orderBy).Skip(skip).Take(pageSize).ToListAsync(token).ConfigureAwait(false);
 		}
 
-        public System.Collections.Generic.IEnumerable<Indicator> PagedFind(IApplicationDbContext context, System.Linq.Expressions.Expression<Func<Indicator, bool>> predicate, int skip, int pageSize, string orderBy)
+        public IEnumerable<Indicator> PagedFind(IApplicationDbContext context, Expression<Func<Indicator, bool>> predicate, int skip, int pageSize, string orderBy)
         {
 			Guard.Against.Null(context, nameof(context));
 
 			return GetIndicatorsQueryable(context).Where(predicate).OrderBy(orderBy).Skip(skip).Take(pageSize).ToList();
 		}
 
-        public async Task<System.Collections.Generic.IEnumerable<Indicator>> PagedFindAsync(IApplicationDbContext context, System.Linq.Expressions.Expression<Func<Indicator, bool>> predicate, int skip, int pageSize, string orderBy, CancellationToken token = default)
+        public async Task<IEnumerable<Indicator>> PagedFindAsync(IApplicationDbContext context, Expression<Func<Indicator, bool>> predicate, int skip, int pageSize, string orderBy, CancellationToken token = default)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -328,7 +328,7 @@ namespace Core.Data
 		/// <summary>
 		/// Same as OrderedPagedSearchAsync, in ascending order.
 		/// </summary>
-		public Task<System.Collections.Generic.IEnumerable<Indicator>> PagedSearchAsync(IApplicationDbContext context, SearchCriteria criteria, int skip, int pageSize, string orderBy, CancellationToken token = default)
+		public Task<IEnumerable<Indicator>> PagedSearchAsync(IApplicationDbContext context, SearchCriteria criteria, int skip, int pageSize, string orderBy, CancellationToken token = default)
         {
 			Guard.Against.Null(context, nameof(context));
 
@@ -349,7 +349,7 @@ namespace Core.Data
                 // their defaults overwrite stored values; there is no duplicate address and port
                 // check here, unlike Add.
                 var result = context.Indicators.Attach(entity);
-                result.State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                result.State = EntityState.Modified;
                 context.SaveChanges();
                 return result.Entity;
             }
@@ -369,7 +369,7 @@ namespace Core.Data
 			if (entity != null && entity.IsValid() && id == entity.Id)
             {
                 var result = context.Indicators.Attach(entity);
-                result.State = Microsoft.EntityFrameworkCore.EntityState.Modified;
+                result.State = EntityState.Modified;
                 await context.SaveChangesAsync(token).ConfigureAwait(false);
                 return result.Entity;
             }
@@ -379,7 +379,7 @@ namespace Core.Data
             }
         }
 
-		private static System.Linq.Expressions.Expression<Func<Indicator, bool>> ExistsPredicate(Indicator entity)
+		private static Expression<Func<Indicator, bool>> ExistsPredicate(Indicator entity)
 		{
 			return (x => x.IpAddress == entity.IpAddress && x.TcpPort == entity.TcpPort);
 		}
@@ -391,9 +391,7 @@ namespace Core.Data
 		private static IQueryable<Indicator> GetIndicatorsQueryable(IApplicationDbContext context)
 		{
 			return context.Indicators
-					.Include(x => x.Scales)
-					.Include(x => x.Scales).ThenInclude(s => s.RemoteDisplay)
-					.Include(x => x.Scales);
+					.Include(x => x.Scales).ThenInclude(s => s.RemoteDisplay);
 		}
 	}
 }

@@ -42,13 +42,12 @@ public static class LinqExtensions
         // Single throws if the filter matches none or several.
         var orderByExpression = typeof(Queryable).GetMethods()
             .Where(m => m.Name == "OrderBy" && m.IsGenericMethodDefinition)
-            .Where(m => m.GetParameters().ToList().Count == 2)
+            .Where(m => m.GetParameters().Length == 2)
             .Single().MakeGenericMethod(new[] { entityType, property.PropertyType });
 
         // The target argument is ignored for a static method. Going through Queryable keeps the
         // ordering in the expression tree for the query provider to translate.
-        var newQuery = (IOrderedQueryable<TSource>)orderByExpression.Invoke(orderByExpression, new object[] { query, keySelector });
-        return newQuery;
+        return (IOrderedQueryable<TSource>)orderByExpression.Invoke(orderByExpression, new object[] { query, keySelector });
     }
 
     /// <summary>
@@ -81,10 +80,9 @@ public static class LinqExtensions
         // Same overload selection as in OrderBy, here for OrderByDescending.
         var orderByExpression = typeof(Queryable).GetMethods()
             .Where(m => m.Name == "OrderByDescending" && m.IsGenericMethodDefinition)
-            .Where(m => m.GetParameters().ToList().Count == 2)
+            .Where(m => m.GetParameters().Length == 2)
             .Single().MakeGenericMethod(new[] { entityType, property.PropertyType });
 
-        var newQuery = (IOrderedQueryable<TSource>)orderByExpression.Invoke(orderByExpression, new object[] { query, keySelector });
-        return newQuery;
+        return (IOrderedQueryable<TSource>)orderByExpression.Invoke(orderByExpression, new object[] { query, keySelector });
     }
 }

@@ -11,7 +11,6 @@ using Common.Data.Extensions;
 using Core.Persistence;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.ChangeTracking;
-using static System.Linq.Expressions.Expression;
 
 namespace Core.Data.Base
 {

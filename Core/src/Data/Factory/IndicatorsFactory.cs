@@ -24,7 +24,7 @@ namespace Core.Data.Factory
 
 			// The parameter name must be "context" so Autofac can match the constructor argument
 			// of the registered IIndicators implementation.
-			return m_scope.Resolve<IIndicators>(new Autofac.Core.Parameter[] { new NamedParameter("context", context) });
+			return m_scope.Resolve<IIndicators>(new NamedParameter("context", context));
 		}
 	}
 }

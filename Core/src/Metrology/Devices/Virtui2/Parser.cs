@@ -19,9 +19,9 @@ namespace Core.Metrology.Devices.Virtui2
         /// characters throws from Substring, and once the weight parses, one shorter than twelve
         /// also throws.
         /// </summary>
-        public global::Core.Metrology.Data.Snapshot Parse(string fromDevice, global::Data.Scale scale)
+        public Snapshot Parse(string fromDevice, Scale scale)
         {
-            var result = global::Core.Metrology.Data.Snapshot.Invalid(m_dateTime.Now, scale);
+            var result = Snapshot.Invalid(m_dateTime.Now, scale);
 
             // For example, positions 1–8 "  1234.5" become "1234.5", stored both as the value
             // 1234.5 and as the formatted text.
@@ -46,16 +46,15 @@ namespace Core.Metrology.Devices.Virtui2
             return result;
         }
 
-        private static global::Core.Metrology.Data.Snapshot ExtractMode(string response, global::Core.Metrology.Data.Snapshot result)
+        private static Snapshot ExtractMode(string response, Snapshot result)
         {
             var modeChar = response.Substring(10, 1);
 
-            // "n" in either case gives mode 1 and anything else gives mode 0, cast straight to
-            // SnapshotMode.
-            return result with {Mode = (SnapshotMode) (string.Compare(modeChar, "n", StringComparison.OrdinalIgnoreCase) != 0 ? 0 : 1)};
+            // "n" in either case gives Net and anything else gives Gross.
+            return result with {Mode = string.Compare(modeChar, "n", StringComparison.OrdinalIgnoreCase) != 0 ? SnapshotMode.Gross : SnapshotMode.Net};
         }
 
-        private static global::Core.Metrology.Data.Snapshot ExtractStatus(string response, global::Core.Metrology.Data.Snapshot result)
+        private static Snapshot ExtractStatus(string response, Snapshot result)
         {
             var motion = string.Compare(response.Substring(11, 1), "m", StringComparison.OrdinalIgnoreCase) == 0;
             var overload = string.Compare(response.Substring(11, 1), "o", StringComparison.OrdinalIgnoreCase) == 0;

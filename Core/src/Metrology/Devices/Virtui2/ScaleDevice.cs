@@ -25,7 +25,7 @@ namespace Core.Metrology.Devices.Virtui2
             "\r\n"
         };
 
-        public ScaleDevice(IDateTime dateTime, global::Data.Scale scale)
+        public ScaleDevice(IDateTime dateTime, Scale scale)
         {
             m_dateTime = dateTime;
             Scale = scale;
@@ -33,7 +33,7 @@ namespace Core.Metrology.Devices.Virtui2
 
         public string Name => Scale.Name;
 
-        public global::Data.Scale Scale { get; }
+        public Scale Scale { get; }
 
         public int ScaleId => Scale.Id;
 
@@ -41,7 +41,7 @@ namespace Core.Metrology.Devices.Virtui2
         /// Never throws. A timeout or link error returns an invalid snapshot stamped now, so
         /// callers see no failure from here.
         /// </summary>
-        public global::Core.Metrology.Data.Snapshot Request(IIndicatorCommunications connection, IWeightDataParser parser, TimeSpan timeout)
+        public Snapshot Request(IIndicatorCommunications connection, IWeightDataParser parser, TimeSpan timeout)
         {
             try
             {
@@ -51,10 +51,10 @@ namespace Core.Metrology.Devices.Virtui2
             {
             }
 
-            return global::Core.Metrology.Data.Snapshot.Invalid(m_dateTime.Now, Scale);
+            return Snapshot.Invalid(m_dateTime.Now, Scale);
         }
 
-        public async Task<global::Core.Metrology.Data.Snapshot> RequestAsync(IIndicatorCommunications connection, IWeightDataParser parser, TimeSpan timeout,
+        public async Task<Snapshot> RequestAsync(IIndicatorCommunications connection, IWeightDataParser parser, TimeSpan timeout,
             CancellationToken cancellationToken = new())
         {
             try
@@ -66,7 +66,7 @@ namespace Core.Metrology.Devices.Virtui2
             {
             }
 
-            return global::Core.Metrology.Data.Snapshot.Invalid(m_dateTime.Now, Scale);
+            return Snapshot.Invalid(m_dateTime.Now, Scale);
         }
 
         public void Zero(IIndicatorCommunications connection)
@@ -96,7 +96,7 @@ namespace Core.Metrology.Devices.Virtui2
             return $"SC{Scale.Channel}.S\r";
         }
 
-        private global::Core.Metrology.Data.Snapshot ProcessCommandResponse(IWeightDataParser parser, string response)
+        private Snapshot ProcessCommandResponse(IWeightDataParser parser, string response)
         {
             // Empty or non-matching replies never reach the parser and yield an invalid snapshot.
             if (response.Length > 0 && Regex.IsMatch(response, STREAM_PATTERN, RegexOptions.IgnoreCase))
@@ -104,7 +104,7 @@ namespace Core.Metrology.Devices.Virtui2
                 return parser.Parse(response, Scale);
             }
 
-            return global::Core.Metrology.Data.Snapshot.Invalid(m_dateTime.Now, Scale);
+            return Snapshot.Invalid(m_dateTime.Now, Scale);
         }
     }
 }

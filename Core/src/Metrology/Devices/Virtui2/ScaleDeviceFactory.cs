@@ -8,7 +8,7 @@ namespace Core.Metrology.Devices.Virtui2
         /// <summary>
         /// Each call returns a new Virtui2 scale device bound to the given scale.
         /// </summary>
-        public IScaleDevice Create(IDateTime dateTime, global::Data.Scale scale)
+        public IScaleDevice Create(IDateTime dateTime, Scale scale)
         {
             return new ScaleDevice(dateTime, scale);
         }

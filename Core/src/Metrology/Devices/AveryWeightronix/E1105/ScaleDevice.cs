@@ -51,10 +51,9 @@ public class ScaleDevice : IScaleDevice
 			// The read ends at CR or CRLF. Any exception on the way is absorbed, and the caller
 			// gets an invalid snapshot.
 			var response = connection.GetTerminatedData(GetCommand(), 0, timeout, m_terminators);
-			var result = ProcessCommandResponse(parser, response);
-			return result;
+			return ProcessCommandResponse(parser, response);
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 		}
 
@@ -76,10 +75,9 @@ public class ScaleDevice : IScaleDevice
 				m_terminators, 
 				cancellationToken)
 			.ConfigureAwait(false);
-			var result = ProcessCommandResponse(parser, response);
-			return result;
+			return ProcessCommandResponse(parser, response);
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 		}
 

@@ -50,10 +50,9 @@ public class ScaleDevice : IScaleDevice
 			// The read ends at CR or CRLF. Any exception from the connection, the pattern check or
 			// the parser is absorbed, and the method returns an invalid snapshot instead.
 			var response = connection.GetTerminatedData(GetCommand(), 0, timeout, m_terminators);
-			var result = ProcessCommandResponse(parser, response);
-			return result;
+			return ProcessCommandResponse(parser, response);
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 		}
 
@@ -68,10 +67,9 @@ public class ScaleDevice : IScaleDevice
 			// invalid snapshot below.
 			var response = await connection.GetTerminatedDataAsync(GetCommand(), 0, timeout, m_terminators, cancellationToken)
 				.ConfigureAwait(false);
-			var result = ProcessCommandResponse(parser, response);
-			return result;
+			return ProcessCommandResponse(parser, response);
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 		}
 

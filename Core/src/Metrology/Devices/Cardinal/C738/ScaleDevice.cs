@@ -39,10 +39,9 @@ public class ScaleDevice : IScaleDevice
 			// The reply is read until CR or CRLF. Any exception from the read, the pattern check
 			// or the parser ends in the invalid snapshot below.
 			var response = connection.GetTerminatedData(GetCommand(), 0, timeout, m_terminators);
-			var result = ProcessCommandResponse(parser, response);
-			return result;
+			return ProcessCommandResponse(parser, response);
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 		}
 
@@ -55,10 +54,9 @@ public class ScaleDevice : IScaleDevice
 		{
 			var response = await connection.GetTerminatedDataAsync(GetCommand(), 0, timeout, m_terminators, cancellationToken)
 				.ConfigureAwait(false);
-			var result = ProcessCommandResponse(parser, response);
-			return result;
+			return ProcessCommandResponse(parser, response);
 		}
-		catch (Exception ex)
+		catch (Exception)
 		{
 		}
 
