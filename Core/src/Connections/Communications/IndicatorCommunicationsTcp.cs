@@ -34,7 +34,7 @@ namespace Core.Connections.Communications
     {
       Guard.Against.NullOrWhiteSpace(ipAddress, nameof(ipAddress));
       // Both ends are inclusive, so 0 and 65535 pass the guard.
-      Guard.Against.OutOfRange(port, nameof(port), 0, 65535);
+      Guard.Against.OutOfRange(port, nameof(port), IPEndPoint.MinPort, IPEndPoint.MaxPort);
 
       m_remoteEndpoint = new IPEndPoint(IPAddress.Parse(ipAddress), port);
       InitializeSocket();

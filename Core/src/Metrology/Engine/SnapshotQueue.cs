@@ -36,7 +36,7 @@ public sealed class SnapshotQueue : ISnapshotQueue, IDisposable
     {
         // Max age must be from 1 to 10 seconds, otherwise the guard throws.
         m_maxSnapshotAge = TimeSpan.FromSeconds(Guard.Against.OutOfRange(maxSnapshotAgeSeconds,
-            nameof(maxSnapshotAgeSeconds), 1, 10));
+            nameof(maxSnapshotAgeSeconds), Constants.Snapshots.MIN_SNAPSHOT_AGE_SECONDS, Constants.Snapshots.MAX_SNAPSHOT_AGE_SECONDS));
         m_dateTime = Guard.Against.Null(dateTime, nameof(dateTime));
         m_trigger = Guard.Against.Null(trigger, nameof(trigger));
         m_hubContext = Guard.Against.Null(hubContext, nameof(hubContext));

@@ -40,7 +40,7 @@ public class RemoteQueue : IRemoteQueue
 		m_trigger = Guard.Against.Null(trigger);
 		// The maximum age must be between 1 and 10 seconds, otherwise the constructor throws. The
 		// sender starts at the end of construction, so every field must be set before that line.
-		m_maxSnapshotAge = TimeSpan.FromSeconds(Guard.Against.OutOfRange(maxSnapshotAgeSeconds, nameof(maxSnapshotAgeSeconds), 1, 10));
+		m_maxSnapshotAge = TimeSpan.FromSeconds(Guard.Against.OutOfRange(maxSnapshotAgeSeconds, nameof(maxSnapshotAgeSeconds), Constants.Snapshots.MIN_SNAPSHOT_AGE_SECONDS, Constants.Snapshots.MAX_SNAPSHOT_AGE_SECONDS));
 
 		m_snapshotCache = [];
 
