@@ -20,18 +20,6 @@ namespace Common
     /// </code>
     /// </example>
     /// <seealso cref="IGatekeeper" />
-    /// <example>
-    /// <code>
-    /// var gatekeeper = new Gatekeeper();
-    ///
-    /// if (gatekeeper.TryAdd(key))
-    /// {
-    ///     // Do process here
-    ///
-    ///     gatekeeper.TryRemove(key);
-    /// }
-    /// </code>
-    /// </example>
     public class Gatekeeper : IGatekeeper
     {
         /// <summary>
