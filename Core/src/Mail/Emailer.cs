@@ -16,11 +16,11 @@ namespace Core.Mail
     /// </summary>
     public class Emailer : IEmailer
     {
+        private readonly ILogger<Emailer> m_logger;
         /// <summary>
         /// Captured once at construction, so later settings changes apply only to Emailer instances
         /// created afterwards.
         /// </summary>
-        private readonly ILogger<Emailer> m_logger;
         private readonly EmailOptions m_options;
 
         /// <summary>

@@ -4,7 +4,7 @@ using Data;
 namespace Core.Metrology.Devices.AveryWeightronix.E1105;
 
 /// <summary>
-/// This is the factory interface that provides the initial instantiation of the appropriate <see cref="T:Core.Metrology.IScaleDevice" /> implementor.
+/// This is the factory interface that provides the initial instantiation of the appropriate <see cref="IScaleDevice" /> implementor.
 /// </summary>
 public class ScaleDeviceFactory : IScaleDeviceFactory
 {
