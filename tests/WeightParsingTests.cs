@@ -7,7 +7,7 @@ using Devices = Core.Metrology.Devices;
 namespace Tests;
 
 /// <summary>
-/// Each driver family's parser on the frames of shared/frames.md, and on malformed frames.
+/// Each driver family's parser on a frame its indicator sends, and on malformed frames.
 /// </summary>
 public class WeightParsingTests
 {
